@@ -1,0 +1,5 @@
+using System.Windows;
+namespace Agent {
+	public partial class App : System.Windows.Application {
+	}
+}

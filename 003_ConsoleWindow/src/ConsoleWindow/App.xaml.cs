@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace ConsoleWindow
+{
+    /// <summary>
+    /// App.xaml の相互作用ロジック
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+
+}

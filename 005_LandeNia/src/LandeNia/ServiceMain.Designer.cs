@@ -1,0 +1,24 @@
+namespace LandeNia
+{
+    partial class ServiceMain
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            // 
+            // ServiceMain
+            // 
+            this.ServiceName = "Service";
+        }
+    }
+}
