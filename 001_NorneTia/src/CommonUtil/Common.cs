@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using NorneTia;
 using MemoryMappedFiles = System.IO.MemoryMappedFiles;
+using Directory = System.IO.Directory;
 
 namespace CommonUtil
 {
@@ -1251,7 +1252,7 @@ namespace CommonUtil
 		/// <param name="mutex"></param>
 		/// <param name="id"></param>
 		/// <returns></returns>
-		public static bool CanStartup(out Mutex mutex, string id)
+		public static bool CanStartup(ref Mutex mutex, string id)
 		{
 			bool createdNew;
 			// Requests initial ownership, so the first process to create the named mutex holds it.
@@ -1261,7 +1262,7 @@ namespace CommonUtil
 			if (!createdNew)
 			{
 				// This handle is closed without ever being owned, and the caller gets false. The
-				// out parameter still refers to the closed object.
+				// ref parameter still refers to the closed object.
 				mutex.Close();
 				return false;
 			}
