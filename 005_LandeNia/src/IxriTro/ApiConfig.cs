@@ -41,6 +41,7 @@ namespace IxriTro
 		{
 			IniFile ini = new IniFile(Const.ConfigFile, null, true);
 			Interval = (int)ini.GetValue(Const.SecSystem, Const.KeyInterval, 5000m);
+			WindowUpdateTimer = (int)ini.GetValue(Const.SecSystem, Const.KeyWindowUpdateTimer, 1000m);
 		}
 		
 		public static void InitPribedexCore()
@@ -75,6 +76,11 @@ namespace IxriTro
 		/// インターバル
 		/// </summary>
 		public static int Interval { get; set; } = 5000;
+
+		/// <summary>
+		/// コンソールの表示更新間隔
+		/// </summary>
+		public static int WindowUpdateTimer { get; set; } = 1000;
 		
 		/// <summary>
 		/// 認証方式

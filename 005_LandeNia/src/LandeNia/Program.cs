@@ -155,7 +155,7 @@ namespace LandeNia
                 IxriTro.ApiConfig.Initialize();
                 if (clearSessions)
                 {
-                    BriteSessionClient.SessionCommandClient.ClearSessions();
+                    BriteSessionClient.SessionCommandClient.ClearAllSessions();
                 }
                 else
                 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using PribedexRuntimeLib;
 using IxriTro;
 using NorneTia;
 using CommonUtil;
-using CommonUtil.AES;
 
 namespace LandeNia.Component
 {
@@ -50,11 +48,11 @@ namespace LandeNia.Component
             bool ret = false;
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
                     ret = StandaloneAPI.Ping();
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
                     ret = WebApi.Ping(serverUrl);
                     break;
             }
@@ -96,14 +94,14 @@ namespace LandeNia.Component
             }
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
 
                     SystemLog.WriteInfo("[Command Function] Login() 3: ");
 
                     resultLogin = StandaloneAPI.Login(devKey, appId, udid, user, password);
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
 
                     SystemLog.WriteInfo(String.Format("[Command Function] Login() 2: {0} {1} {2}", isNetwork, winUser, udid));
 
@@ -112,7 +110,7 @@ namespace LandeNia.Component
             }
 
             // 成功
-            if (resultLogin.Status == ApiStatus.SUCCESS)
+            if (resultLogin.Status == ApiStatus.Succeed)
             {
                 // ログイン状態
                 string token = resultLogin.Token;
@@ -131,7 +129,7 @@ namespace LandeNia.Component
                 // not used here, so a login that is not network gets SSO_NETWORK.
                 if (isNetwork)
                 {
-                    ss.LicenseType = LicenseType.NETWORK;
+                    ss.LicenseType = LicenseType.Network;
                 }
                 else
                 {
@@ -252,11 +250,11 @@ namespace LandeNia.Component
             Session ss = SessionService.GetSession(token);
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
                     result = StandaloneAPI.Logout(token);
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
                     // ss comes from SessionService and is dereferenced here and in the else branch
                     // below without a null check.
                     result = WebApi.Logout(token, ss.ServerUrl);
@@ -291,16 +289,16 @@ namespace LandeNia.Component
 
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
                     result = StandaloneAPI.SwitchLicenseMode(token, mode, requestTermTimestamp);
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
                     result = WebApi.SwitchLicenseMode(token, mode, requestTermTimestamp, ss.ServerUrl);
                     break;
             }
             // 成功
-            if (result.Status == ApiStatus.SUCCESS)
+            if (result.Status == ApiStatus.Succeed)
             {
                 // ライセンス切替
                 if (ss.isTrialLicense())
@@ -348,11 +346,11 @@ namespace LandeNia.Component
 
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
                     resultLoginStatus = StandaloneAPI.GetLoginStatus(token);
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
                     resultLoginStatus = WebApi.GetLoginStatus(token, ss.ServerUrl);
                     break;
             }
@@ -371,11 +369,11 @@ namespace LandeNia.Component
 
             switch (LicenseType)
             {
-                case LicenseType.STANDALONE:
+                case LicenseType.Standalone:
                     resultLoginStatus = StandaloneAPI.GetLoginStatus(token);
                     break;
 
-                case LicenseType.NETWORK:
+                case LicenseType.Network:
                     resultLoginStatus = WebApi.GetLoginStatus(token, serverUrl);
                     break;
             }
@@ -395,7 +393,7 @@ namespace LandeNia.Component
             Session ss = SessionService.GetSession(token);
             if (ss != null)
             {
-                resultLoginStatus.Status = ss.IsLicenseValid ? ApiStatus.SUCCESS : ApiStatus.ACCESS_ERROR;
+                resultLoginStatus.Status = ss.IsLicenseValid ? ApiStatus.Succeed : ApiStatus.Failed;
                 resultLoginStatus.LicenseMode = ss.LicenseType;
                 resultLoginStatus.ExpireDate = ss.ExpireDate;
                 resultLoginStatus.TermDate = ss.TermDate;
@@ -405,7 +403,7 @@ namespace LandeNia.Component
                 // With no session, the status is Failed and both dates are set to 1900-01-01 so
                 // callers still get non-null values.
                 resultLoginStatus.Status = ApiStatus.Failed;
-                resultLoginStatus.LicenseMode = LicenseType.NONE;
+                resultLoginStatus.LicenseMode = LicenseType.None;
                 resultLoginStatus.ExpireDate = new DateTime(1900, 1, 1);
                 resultLoginStatus.TermDate = new DateTime(1900, 1, 1);
             }
@@ -442,7 +440,7 @@ namespace LandeNia.Component
         public bool ReturnLicense(string token)
         {
             // ネットワークライセンスモードのみ返却可能
-            if (LicenseType == LicenseType.NETWORK)
+            if (LicenseType == LicenseType.Network)
             {
                 Session ss = SessionService.GetSession(token);
                 if (ss == null)
@@ -450,9 +448,9 @@ namespace LandeNia.Component
                     return false;
                 }
                 // 貫通にした場合にはloginモードに戻してからログアウト
-                if (ss.LicenseType == LicenseType.STANDALONE)
+                if (ss.LicenseType == LicenseType.Standalone)
                 {
-                    if (SwitchLicenseMode(token, LicenseType.NETWORK, null).Status != ApiStatus.SUCCESS)
+                    if (SwitchLicenseMode(token, LicenseType.Network, null).Status != ApiStatus.Succeed)
                     {
                         return false;
                     }

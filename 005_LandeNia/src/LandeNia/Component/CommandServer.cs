@@ -655,6 +655,7 @@ namespace LandeNia.Component
 					}
 					SystemLog.WriteInfo("[Command Server] Login() 5: Succeed. prevSs.IsLicenseValid==true");
 					prevSs.ProcNameList.Add(proc);
+					prevSs.TheEndOfProcList.Add(bool.Parse(theEnd));
 					SessionService.Update(prevSs);
 					response = string.Format("{0} {1} {2}", 0, prevSs.Token, prevSs.User);
 					return;

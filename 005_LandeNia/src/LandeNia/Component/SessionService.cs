@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using IxriTro;
 using NorneTia;
-using PribedexSessionClient;
+using BriteSessionClient;
 using CommonUtil;
 
 namespace LandeNia.Component
