@@ -1,5 +1,4 @@
 using CommonUtil;
-using CommonUtil.Encryption;
 using System.Diagnostics;
 using NorneTia;
 

@@ -18,6 +18,7 @@ using NorneTia;
 using BriteSessionClient;
 using Brite;
 using ValvaZa;
+using IxriTro;
 
 namespace ConsoleWindow
 {
@@ -70,7 +71,7 @@ namespace ConsoleWindow
             InitializeComponent();
 
             this.StateChanged += OnStateChanged;
-            Config.Initialize();
+            ApiConfig.Initialize();
             IniFile iniFile = new IniFile(Const.ConfigFile);
             _licenseManagerUrl = iniFile.GetValue(Const.SecSystem, Const.LicenseManagerUrl);
             // Used only as a fallback connection address, when a session has no ServerUrl of its
@@ -103,7 +104,7 @@ namespace ConsoleWindow
             tm = new Forms.Timer();
             // The main poll does the listing, process closing and view refresh. tm2 checks every
             // 500 ms for a request file and shows the dialog.
-            tm.Interval = Config.WindowUpdateTimer;
+            tm.Interval = ApiConfig.WindowUpdateTimer;
             tm.Tick += TmOnTick;
             tm.Start();
 
@@ -117,7 +118,7 @@ namespace ConsoleWindow
             tm2.Start();
 
             //ライセンスファイル認証の場合はすべてのセッションをログアウトするボタンは非表示
-            if (Config.FileAuth != NorneTia.FileAuthType.NONE)
+            if (ApiConfig.FileAuth != NorneTia.FileAuthType.None)
             {
                 mnuDeleteAllSession.Visibility = Visibility.Collapsed;
             }
@@ -276,7 +277,7 @@ namespace ConsoleWindow
                 string jmgurMenu = "ログアウトする";
 
                 //ライセンス貸出認証時
-                if (selItem.IsNetwork && selItem.LicenseType == LicenseType.BORROW)
+                if (selItem.IsNetwork && selItem.LicenseType == LicenseType.Standalone)
                 {
                     jmgurMenu = "ライセンスを返却する";
                 }
@@ -381,7 +382,7 @@ namespace ConsoleWindow
                 foreach (Session session in ssList.Items)
                 {
                     //ライセンス形態がライセンス貸出の場合
-                    if (session.LicenseType == LicenseType.BORROW)
+                    if (session.LicenseType == LicenseType.Standalone)
                     {
                         //各セッションのDeleteReservationがTrueの場合
                         if (session.DeleteReservation)
@@ -624,7 +625,7 @@ namespace ConsoleWindow
         private string ValidMark(Session ss)
         {
             string validMark;
-            if (ss.LicenseType == LicenseType.BORROW)
+            if (ss.LicenseType == LicenseType.Standalone)
             {  // ライセンス貸出の場合
                 validMark = ss.IsLicenseValid ? "〇" : "×";
             }
@@ -662,7 +663,7 @@ namespace ConsoleWindow
             string expireDate;
             // For non-borrowed licences the format has no date fields, so it prints "----/--/--"
             // whatever the date is.
-            expireDate = ss.ExpireDate.ToString((ss.LicenseType == LicenseType.BORROW) ? "yyyy/MM/dd" : "----/--/--");
+            expireDate = ss.ExpireDate.ToString((ss.LicenseType == LicenseType.Standalone) ? "yyyy/MM/dd" : "----/--/--");
 
             //ライセンス形態
             string licenseType;
@@ -840,7 +841,7 @@ namespace ConsoleWindow
             {//ネット利用不可またはAPI接続できない場合
                 // Network licences cannot be exported, so logout stops here when the server cannot
                 // be reached.
-                if (selItem.IsNetwork && selItem.LicenseType == LicenseType.NETWORK)
+                if (selItem.IsNetwork && selItem.LicenseType == LicenseType.Network)
                 {
                     MessageBox.Show("ライセンスサーバと通信できません。" + "\nログアウトするには、お使いのコンピュータが" + "\nネットワークに接続されている必要があります。", @"確認", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
@@ -899,7 +900,7 @@ namespace ConsoleWindow
 
             // A network session with AuthFileType 0 is refused here. The Session overload itself
             // does no such check.
-            if (selItem.AuthFileType == 0 && (selItem.LicenseType == LicenseType.NETWORK))
+            if (selItem.AuthFileType == 0 && (selItem.LicenseType == LicenseType.Network))
             {
                 MessageBox.Show("このセッションはエクスポートできません。", @"確認", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;

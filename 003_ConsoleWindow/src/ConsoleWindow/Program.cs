@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
-using Bs.Log;
-using Bs.Utility;
 using NorneTia;
 using CommonUtil;
 
