@@ -60,8 +60,8 @@ namespace NorneTia
 	/// </summary>
 	public static class Directory
 	{
-		/// <summary>プログラムのフォルダー</summary>
-		public static string Root => AppDomain.CurrentDomain.BaseDirectory;
+		/// <summary>プログラムのフォルダー (全プログラムと NorneTia.dll が同じフォルダーにある)</summary>
+		public static string Root => IO.Path.GetDirectoryName(typeof(Directory).Assembly.Location);
 		public static string ApplicationData => IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pribedex2");
 		public static string Session => IO.Path.Combine(ApplicationData, "Session");
 		public static string Agent => IO.Path.Combine(ApplicationData, "Agent");
