@@ -548,6 +548,8 @@ namespace LandeNia.Component
 
         public static void SystemTask()
         {
+            // 前回保存した時間から始める
+            if (sw.Exists()) sw.Open();
             while (true)
             {
                 if (!sw.Exists())

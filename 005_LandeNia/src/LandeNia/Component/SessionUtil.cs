@@ -17,8 +17,8 @@ namespace LandeNia.Component
         }
 
         /// <summary>
-        /// Reads the session files from disk on each call instead of using the live collection. The
-        /// check uses each session's own WinUser, not the winUser argument.
+        /// Reads the session files from disk on each call instead of using the live collection.
+        /// Only the sessions of winUser are listed.
         /// </summary>
         public static List<Session> GetSessionList(string winUser)
         {
@@ -29,7 +29,7 @@ namespace LandeNia.Component
                 var ss = new Session();
                 if (ss.Open(f)) 
                 {
-                    if (ss.CanListup(ss.WinUser))
+                    if (ss.CanListup(winUser))
                     {
                         ret.Add(ss);
                     }
