@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using CommonUtil;
+using IxriTro;
+using LandeNia.Component;
+using Microsoft.Win32;
+using NorneTia;
+using Xunit;
+
+namespace Brite.Tests
+{
+	/// <summary>
+	/// The service's own start-up (ini beside the program, folders, Restore), with the licence
+	/// stand-in listening where the ini points.
+	/// </summary>
+	public class ServiceFixture : IDisposable
+	{
+		public static string Location => new IniFile(Const.ConfigFile).GetValue(Const.SecSystem, Const.KeyLocation);
+		public const string DeadUrl = "http://127.0.0.1:1";
+		public static string WinUser => Environment.UserName;
+		public static string Self => Process.GetCurrentProcess().ProcessName;
+
+		public LicenseServer.LicenseServer Server { get; private set; }
+
+		public ServiceFixture()
+		{
+			Registry.LocalMachine.DeleteSubKeyTree(@"Software\Pribedex2", false);
+			FileUtil.DeleteDirectory(NorneTia.Directory.Session);
+			Server = new LicenseServer.LicenseServer(Location);
+			ApiConfig.Initialize();
+			Util.CreateAppDirectory();
+			SessionService.Restore();
+			ApiConfig.Interval = 200;
+		}
+
+		public void Dispose()
+		{
+			Server.Dispose();
+		}
+
+		public static string Run(string line)
+		{
+			Assert.True(CommandServer.Execute(line, out string response));
+			return response;
+		}
+
+		/// <summary>
+		/// A session as CommandFunction.Login makes it after a grant, handed to the service.
+		/// </summary>
+		public static Session Hold(LicenseType type, bool valid = true, Action<Session> change = null)
+		{
+			var ss = new Session
+			{
+				LicenseType = type, Token = Guid.NewGuid().ToString("N"), DevKey = "dev", AppId = Guid.NewGuid().ToString("N"),
+				AppName = "app", User = "user", Password = "pw", IsLicenseValid = valid, IsNetwork = type == LicenseType.Network,
+				ExpireDate = DateTime.Now.AddDays(1), TermDate = DateTime.Now.AddDays(30), DeviceInfo = Machin.getDeviceUserId(WinUser),
+				WinUser = WinUser, ServerUrl = Location, ProcNameList = { Self }, TheEndOfProcList = { true },
+			};
+			change?.Invoke(ss);
+			if (type == LicenseType.Standalone)
+			{
+				RegistryToken.Write(ss.Token, ss.SessionStr());
+			}
+			SessionService.CreateSessionTask(ss);
+			return ss;
+		}
+
+		public static Session FromFile(Session ss)
+		{
+			var back = new Session();
+			return back.Open(ss.Filename) ? back : null;
+		}
+
+		public static bool WaitUntil(Func<bool> condition, int ms = 5000)
+		{
+			for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < ms; Thread.Sleep(50))
+			{
+				if (condition()) return true;
+			}
+			return condition();
+		}
+	}
+
+	[CollectionDefinition("service")]
+	public class ServiceCollection : ICollectionFixture<ServiceFixture>
+	{
+	}
+}
