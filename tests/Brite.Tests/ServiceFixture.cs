@@ -32,7 +32,7 @@ namespace Brite.Tests
 			ApiConfig.Initialize();
 			Util.CreateAppDirectory();
 			SessionService.Restore();
-			ApiConfig.Interval = 200;
+			ApiConfig.Interval = 1000;
 		}
 
 		public void Dispose()
@@ -67,10 +67,13 @@ namespace Brite.Tests
 			return ss;
 		}
 
+		/// <summary>
+		/// The session's file as it stands (read again when it was caught while being rewritten).
+		/// </summary>
 		public static Session FromFile(Session ss)
 		{
 			var back = new Session();
-			return back.Open(ss.Filename) ? back : null;
+			return WaitUntil(() => back.Open(ss.Filename), 300) ? back : null;
 		}
 
 		public static bool WaitUntil(Func<bool> condition, int ms = 5000)
