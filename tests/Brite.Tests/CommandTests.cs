@@ -15,13 +15,6 @@ namespace Brite.Tests
 	[Collection("service")]
 	public class CommandTests
 	{
-		private static void WithAuth(FileAuthType auth, Action action)
-		{
-			ApiConfig.FileAuth = auth;
-			try { action(); }
-			finally { ApiConfig.FileAuth = FileAuthType.None; }
-		}
-
 		private static string Seed(string response)
 		{
 			Assert.StartsWith("1 ", response);

@@ -128,8 +128,7 @@ namespace Brite.Tests
 		[Fact]
 		public void SwitchAndLogoutFailsWhenTheServerRefuses()
 		{
-			ApiConfig.FileAuth = FileAuthType.Api;
-			try
+			WithAuth(FileAuthType.Api, () =>
 			{
 				Session network = Hold(LicenseType.Network);
 				Session borrowed = Hold(LicenseType.Standalone, true, x => x.IsNetwork = true);
@@ -140,11 +139,7 @@ namespace Brite.Tests
 					Assert.False(SessionCommandClient.SwitchAndLogout(borrowed));
 					Assert.Equal(LicenseType.Standalone, FromFile(borrowed).LicenseType);
 				}
-			}
-			finally
-			{
-				ApiConfig.FileAuth = FileAuthType.None;
-			}
+			});
 		}
 
 		[Fact]

@@ -40,6 +40,16 @@ namespace Brite.Tests
 			Server.Dispose();
 		}
 
+		/// <summary>
+		/// Runs action with the given FileAuth, then goes back to the ini's None.
+		/// </summary>
+		public static void WithAuth(FileAuthType auth, Action action)
+		{
+			ApiConfig.FileAuth = auth;
+			try { action(); }
+			finally { ApiConfig.FileAuth = FileAuthType.None; }
+		}
+
 		public static string Run(string line)
 		{
 			Assert.True(CommandServer.Execute(line, out string response));
