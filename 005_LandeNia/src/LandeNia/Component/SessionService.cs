@@ -110,12 +110,14 @@ namespace LandeNia.Component
                 ss.Removed = true;
                 ss.IsLicenseValid = false;
 
-                // Adds and removes are made under this lock. The loops here that read _ssc by
-                // index do not take it.
+                // Adds and removes are made under this lock, and so is the file's removal, so that
+                // Update cannot write the file again. The loops here that read _ssc by index do not
+                // take it.
                 lock (_ssc)
+                {
                     _ssc.Remove(ss.Filename);
-
-                FileUtil.DeleteFile(ss.Filename);
+                    FileUtil.DeleteFile(ss.Filename);
+                }
                 return true;
             }
             catch
@@ -124,9 +126,13 @@ namespace LandeNia.Component
             }
         }
 
+        /// <summary>
+        /// A removed session is not written: its polling pass may still be running after Remove.
+        /// </summary>
         public static void Update(Session ss)
         {
-            ss.Overwrite();
+            lock (_ssc)
+                if (!ss.Removed) ss.Overwrite();
         }
 
         /// <summary>
