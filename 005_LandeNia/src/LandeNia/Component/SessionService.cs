@@ -84,12 +84,13 @@ namespace LandeNia.Component
 
         /// <summary>
         /// Keeps the file but marks the license invalid. The polling loop skips every check while
-        /// IsLicenseValid is false.
+        /// IsLicenseValid is false. The file is written through Update, so that a polling pass
+        /// writing it at the same time cannot make the write fail.
         /// </summary>
         public static void Delete(Session ss)
         {
             ss.IsLicenseValid = false;
-            ss.Overwrite();
+            Update(ss);
         }
 
         /// <summary>
