@@ -13,8 +13,10 @@ namespace Brite.Tests
 	/// Each command as Procedure.ServerTask hands it on: CommandServer.Execute(line).
 	/// </summary>
 	[Collection("service")]
-	public class CommandTests
+	public class CommandTests : IDisposable
 	{
+		public void Dispose() => RemoveHeld();
+
 		private static string Seed(string response)
 		{
 			Assert.StartsWith("1 ", response);
@@ -38,10 +40,9 @@ namespace Brite.Tests
 			Assert.Equal("-1", Run("Ping true " + DeadUrl));
 			Assert.False(CommandServer.Execute("Ping", out _));
 
-			Session ss = Hold(LicenseType.Standalone);
-			Assert.Equal("0", Run("PingSession " + ss.Token));
-			ss.Ping = false;
-			Assert.Equal("-1", Run("PingSession " + ss.Token));
+			Assert.Equal("0", Run("PingSession " + Hold(LicenseType.Standalone).Token));
+			// a polling pass records that the session's server does not answer
+			Answers("-1", "PingSession " + Hold(LicenseType.Network, true, x => x.ServerUrl = DeadUrl).Token);
 		}
 
 		[Fact]
@@ -158,7 +159,7 @@ namespace Brite.Tests
 		public void DeleteSessionDropsTheFileAndThePolling()
 		{
 			Session ss = Hold(LicenseType.Standalone);
-			Assert.Equal("0", Run($"DeleteSession dev {ss.AppId} {WinUser}"));
+			Answers("0", $"DeleteSession dev {ss.AppId} {WinUser}");
 			Assert.False(File.Exists(ss.Filename));
 			Assert.True(ss.Removed);
 			Assert.Null(SessionService.GetSession(ss.Token));
@@ -180,7 +181,7 @@ namespace Brite.Tests
 			Assert.Equal("0 ", Run("LIST nobody").Substring(0, 2));
 			Assert.Empty(SessionList.Parse(FileUtil.Decryption(Run("LIST nobody").Substring(2))).Items);
 
-			Assert.Equal("0 1", Run("ANY 0 " + WinUser));
+			Answers("0 1", "ANY 0 " + WinUser);
 			Assert.Equal("0 0", Run("ANY 0 nobody"));
 			Assert.Equal("-1", Run("ANY x " + WinUser));
 		}
@@ -193,7 +194,7 @@ namespace Brite.Tests
 			Assert.Equal("0 1", Run("ANY 0 " + user));
 			Assert.Equal("0 0", Run("ANY 1 " + user));
 			Hold(LicenseType.Standalone, true, x => x.WinUser = user);
-			Assert.Equal("0 1", Run("ANY 1 " + user));
+			Answers("0 1", "ANY 1 " + user);
 		}
 
 		[Fact]

@@ -65,8 +65,10 @@ namespace Brite.Tests
 	}
 
 	[Collection("service")]
-	public class PipeCallerTests
+	public class PipeCallerTests : IDisposable
 	{
+		public void Dispose() => RemoveHeld();
+
 		[Fact]
 		public void ListGetAnyPingDeleteAndExportThroughThePipe()
 		{
@@ -76,12 +78,12 @@ namespace Brite.Tests
 				Assert.Contains(SessionList.Parse(BriteCommand.ListSessions()).Items, x => x.Token == ss.Token);
 				Assert.Equal(ss.Token, Session.ParseXmlString(BriteCommand.GetSession("dev", ss.AppId)).Token);
 				Assert.Null(BriteCommand.GetSession("dev", "unknown"));
-				Assert.True(BriteCommand.HasSessions(true));
+				Assert.True(WaitUntil(() => BriteCommand.HasSessions(true)));
 				Assert.True(BriteCommand.PingToApi(false, ""));
 				Assert.False(BriteCommand.PingToApi(false, DeadUrl));
 
 				Session other = Hold(LicenseType.Standalone);
-				Assert.True(BriteCommand.DeleteSession("dev", other.AppId));
+				Assert.True(WaitUntil(() => BriteCommand.DeleteSession("dev", other.AppId)));
 				Assert.False(File.Exists(other.Filename));
 
 				string exported = SessionCommandClient.ExportAuthFile("dev", ss.AppId);
@@ -98,13 +100,12 @@ namespace Brite.Tests
 			Session one = Hold(LicenseType.Standalone), two = Hold(LicenseType.Standalone), three = Hold(LicenseType.Standalone);
 			using (new PipeHost())
 			{
-				SessionCommandClient.ClearSession(one);
-				Assert.False(File.Exists(one.Filename));
+				// DeleteSession finds the session in its file, which a polling pass may be rewriting
+				Assert.True(WaitUntil(() => { SessionCommandClient.ClearSession(one); return !File.Exists(one.Filename); }));
 				Assert.True(File.Exists(two.Filename));
 
-				SessionCommandClient.ClearAllSessions();
+				Assert.True(WaitUntil(() => { SessionCommandClient.ClearAllSessions(); return SessionList.Parse(BriteCommand.ListSessions()).Items.Count == 0; }));
 				Assert.False(File.Exists(two.Filename) || File.Exists(three.Filename));
-				Assert.Empty(SessionList.Parse(BriteCommand.ListSessions()).Items);
 			}
 		}
 

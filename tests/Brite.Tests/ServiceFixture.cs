@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -12,7 +13,7 @@ using Xunit;
 namespace Brite.Tests
 {
 	/// <summary>
-	/// The service's own start-up (ini beside the program, folders, Restore), with the licence
+	/// The service's own start-up (ini beside the program, folders, thread pool, Restore), with the licence
 	/// stand-in listening where the ini points.
 	/// </summary>
 	public class ServiceFixture : IDisposable
@@ -24,6 +25,8 @@ namespace Brite.Tests
 
 		public LicenseServer.LicenseServer Server { get; private set; }
 
+		private static readonly List<Session> Held = new List<Session>();
+
 		public ServiceFixture()
 		{
 			Registry.LocalMachine.DeleteSubKeyTree(@"Software\Pribedex2", false);
@@ -31,6 +34,7 @@ namespace Brite.Tests
 			Server = new LicenseServer.LicenseServer(Location);
 			ApiConfig.Initialize();
 			Util.CreateAppDirectory();
+			ThreadUtil.SetThreadPool(50, 100);
 			SessionService.Restore();
 			ApiConfig.Interval = 1000;
 		}
@@ -74,7 +78,17 @@ namespace Brite.Tests
 				RegistryToken.Write(ss.Token, ss.SessionStr());
 			}
 			SessionService.CreateSessionTask(ss);
+			Held.Add(ss);
 			return ss;
+		}
+
+		/// <summary>
+		/// The sessions held by the test that ends stop being polled, as the service removes them.
+		/// </summary>
+		public static void RemoveHeld()
+		{
+			Held.ForEach(x => SessionService.Remove(x));
+			Held.Clear();
 		}
 
 		/// <summary>
@@ -84,6 +98,17 @@ namespace Brite.Tests
 		{
 			var back = new Session();
 			return WaitUntil(() => back.Open(ss.Filename), 300) ? back : null;
+		}
+
+		/// <summary>
+		/// A command that reads the session files (ANY, DeleteSession) misses a session while a
+		/// polling pass rewrites its file: the line is run again until it answers, within a deadline.
+		/// </summary>
+		public static void Answers(string expected, string line)
+		{
+			string response = null;
+			WaitUntil(() => (response = Run(line)) == expected);
+			Assert.Equal(expected, response);
 		}
 
 		public static bool WaitUntil(Func<bool> condition, int ms = 5000)

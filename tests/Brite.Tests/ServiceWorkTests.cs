@@ -11,8 +11,10 @@ namespace Brite.Tests
 	/// What the service does by itself: polling, the system-time task, start-up and stop.
 	/// </summary>
 	[Collection("service")]
-	public class ServiceWorkTests
+	public class ServiceWorkTests : IDisposable
 	{
+		public void Dispose() => RemoveHeld();
+
 		[Fact]
 		public void PollingEndsExpiredRefusedAndDeletedSessions()
 		{
