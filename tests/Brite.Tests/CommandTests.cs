@@ -212,7 +212,8 @@ namespace Brite.Tests
 			Assert.Equal("0", Run($"CLEARFILES {FileUtil.Encryption(folder)} {WinUser}"));
 			Assert.Empty(System.IO.Directory.GetFileSystemEntries(folder));
 
-			foreach (string denied in new[] { NorneTia.Directory.ApplicationData, NorneTia.Directory.Agent, NorneTia.Directory.Session, Path.GetTempPath() })
+			foreach (string denied in new[] { NorneTia.Directory.ApplicationData, NorneTia.Directory.Agent, NorneTia.Directory.Session, Path.GetTempPath(),
+				NorneTia.Directory.ApplicationData + Path.DirectorySeparatorChar, Path.Combine(folder, "..", "Agent") })
 			{
 				Assert.Equal("-1 許可されていません。", Run($"CLEARFILES {FileUtil.Encryption(denied)} {WinUser}"));
 			}

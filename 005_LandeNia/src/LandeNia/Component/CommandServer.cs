@@ -1182,7 +1182,9 @@ namespace LandeNia.Component
 					response = string.Format("{0} フォルダがありません。", -1);
 					return;
 				}
-				if (!path.StartsWith(NorneTia.Directory.ApplicationData)
+				// ".." などを解決してから、許可されたフォルダーの中にあるか判定する
+				path = System.IO.Path.GetFullPath(path).TrimEnd(System.IO.Path.DirectorySeparatorChar);
+				if (!path.StartsWith(NorneTia.Directory.ApplicationData + System.IO.Path.DirectorySeparatorChar)
 					|| path.CompareNoCase(NorneTia.Directory.ApplicationData)
 					|| path.StartsWith(NorneTia.Directory.Agent, true, null)
 					|| path.StartsWith(NorneTia.Directory.Session, true, null)
