@@ -46,6 +46,17 @@ namespace Brite.Tests
 		}
 
 		[Fact]
+		public void AGrantForAnEntryBeingRemovedWatchesThatEntryAgain()
+		{
+			Session ss = Hold(LicenseType.Standalone);
+			ss.Removed = true;   // as Remove flags it before it takes it off the list
+			SessionService.CreateSessionTask(new Session { LicenseType = LicenseType.Standalone, Token = ss.Token, DevKey = ss.DevKey, AppId = ss.AppId, WinUser = WinUser, IsLicenseValid = true, ExpireDate = DateTime.Now.AddMinutes(-1), ProcNameList = { Self }, TheEndOfProcList = { true } });
+			Assert.False(ss.Removed);
+			Assert.True(WaitUntil(() => !FromFile(ss)?.IsLicenseValid ?? false));
+			Assert.True(RegistryToken.Exist(ss.Token));
+		}
+
+		[Fact]
 		public void AClockGoneBackMarksStandaloneSessions()
 		{
 			Session standalone = Hold(LicenseType.Standalone);

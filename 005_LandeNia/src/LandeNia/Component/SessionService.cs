@@ -162,8 +162,9 @@ namespace LandeNia.Component
 
         /// <summary>
         /// If an equal session is already watched, its fields are copied over and the entry is
-        /// kept, so no second polling task is started. Otherwise the session gets a file if it has
-        /// none, joins the collection and gets its own task.
+        /// kept, so no second polling task is started; an entry flagged removed is polled again.
+        /// Otherwise the session gets a file if it has none, joins the collection and gets its own
+        /// task.
         /// </summary>
         public static void CreateSessionTask(Session src)
         {
@@ -199,8 +200,8 @@ namespace LandeNia.Component
                     {
                         SystemLog.WriteInfo("[SessionService] CreateSessionTask 3:");
 
-                        ss.Removed = true;
-                        Task.Factory.StartNew(() => SessionTask(_sessionIndex++, src));
+                        ss.Removed = false;
+                        Task.Factory.StartNew(() => SessionTask(_sessionIndex++, ss));
                     }
 
                     ss.Overwrite();
