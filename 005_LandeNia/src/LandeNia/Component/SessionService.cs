@@ -79,7 +79,7 @@ namespace LandeNia.Component
 
         public static Session GetSession(string token)
         {
-            return _ssc.GetSession(token);
+            lock (_ssc) return _ssc.GetSession(token);
         }
 
         /// <summary>
@@ -112,8 +112,8 @@ namespace LandeNia.Component
                 ss.IsLicenseValid = false;
 
                 // Adds and removes are made under this lock, and so is the file's removal, so that
-                // Update cannot write the file again. The loops here that read _ssc by index do not
-                // take it.
+                // Update cannot write the file again. The loops here that read _ssc by index take it
+                // too, so that a removal cannot shrink the list under them.
                 lock (_ssc)
                 {
                     _ssc.Remove(ss.Filename);
@@ -170,6 +170,7 @@ namespace LandeNia.Component
         {
             SystemLog.WriteInfo("[SessionService] CreateSessionTask 1:");
 
+            lock (_ssc)
             for (int i = 0; i < _ssc.Count; i++)
             {
                 var ss = _ssc[i];
@@ -481,6 +482,7 @@ namespace LandeNia.Component
         public static Session GetSession(string devKey, string appId, string appIdPermanent, string winUser)
         {
             Session ret = null;
+            lock (_ssc)
             for (int i = 0; i < _ssc.Count; i++)
             {
                 var ss = _ssc[i];
@@ -502,6 +504,7 @@ namespace LandeNia.Component
         public static LicenseType GetLicenseType(string token)
         {
             var ret = LicenseType.Invalid;
+            lock (_ssc)
             for (int i = 0; i < _ssc.Count; i++)
             {
                 var ss = _ssc[i];
@@ -517,6 +520,7 @@ namespace LandeNia.Component
         public static SessionCollection GetSessionList(string winUser)
         {
             var ssc = new SessionCollection();
+            lock (_ssc)
             for (int i = 0; i < _ssc.Count; i++)
             {
                 var ss = _ssc[i];
@@ -536,6 +540,7 @@ namespace LandeNia.Component
         {
             var ret = new List<string>();
 
+            lock (_ssc)
             for (int i = 0; i < _ssc.Count; i++)
             {
                 var ss = _ssc[i];
@@ -575,6 +580,7 @@ namespace LandeNia.Component
                 {
                     SystemLog.WriteWarning($"[SessionService] 不正なシステム時間操作を検知 now = {DateTime.Now}, old = {sw.SystemTime}");
 
+                    lock (_ssc)
                     for (int i = 0; i < _ssc.Count; i++)
                     {
                         var ss = _ssc[i];
