@@ -96,12 +96,12 @@ namespace LandeNia
 
         private static void StartCommandServer()
         {
-            int serverId = 1;
+            int serverId = 0;
             for (int i = 0; i < 20; i++)
             {
                 Task.Factory.StartNew(()=>
                     {
-                        int id = serverId++;
+                        int id = Interlocked.Increment(ref serverId);
                         ServerTask(id);
                     });
             }
