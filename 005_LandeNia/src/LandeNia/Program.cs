@@ -103,7 +103,7 @@ namespace LandeNia
             if (ExistService(serviceName))
             {
                 NorneTia.SystemLog.Write("B-riteを開始しています。");
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
 
                 // 既に開始している場合
                 if (sc.Status == ServiceControllerStatus.Running)
@@ -128,7 +128,7 @@ namespace LandeNia
             if (ExistService(serviceName))
             {
                 NorneTia.SystemLog.Write("B-riteを停止しています。");
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
 
                 // 既に停止している場合
                 if (sc.Status == ServiceControllerStatus.Stopped)
@@ -172,7 +172,7 @@ namespace LandeNia
             if (ExistService(serviceName))
             {
                 NorneTia.SystemLog.Write("B-riteを再起動しています。");
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
                 try
                 {
                     int value = Environment.TickCount;
