@@ -38,6 +38,8 @@ namespace Brite.Tests
 		{
 			Assert.Equal("0", Run("Ping true " + Location));
 			Assert.Equal("-1", Run("Ping true " + DeadUrl));
+			// each check closes its answer, so checks past the connection limit still reach the server
+			for (int i = 0; i < 12; i++) Assert.True(Util.ExistServer(Location + "/common/ping"));
 			Assert.False(CommandServer.Execute("Ping", out _));
 
 			Assert.Equal("0", Run("PingSession " + Hold(LicenseType.Standalone).Token));

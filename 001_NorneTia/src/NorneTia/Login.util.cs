@@ -27,9 +27,13 @@ namespace NorneTia
 			{
 				var req = HttpWebRequest.Create(serverURL);
 				req.Timeout = timeout;
-				if (((HttpWebResponse)req.GetResponse()).StatusCode == HttpStatusCode.OK)
+				// 応答は閉じて、接続をプールに戻す
+				using (var res = (HttpWebResponse)req.GetResponse())
 				{
-					return true;
+					if (res.StatusCode == HttpStatusCode.OK)
+					{
+						return true;
+					}
 				}
 			}
 			catch
