@@ -139,8 +139,8 @@ namespace CommonUtil
 				using (MemoryMappedFiles.MemoryMappedFile shareMemory = MemoryMappedFiles.MemoryMappedFile.OpenExisting(GetName(name)))
 				{
 					// Only entries whose stored name matches exactly are dropped. The handle
-					// created in Create is removed from the list here but is not disposed by this
-					// line.
+					// created in Create is disposed before it is removed from the list.
+					_mmf.Where(x => x.Value == name).ToList().ForEach(x => x.Key.Dispose());
 					_mmf.RemoveAll(x => x.Value == name);
 					shareMemory.Dispose();
 					GC.Collect();
