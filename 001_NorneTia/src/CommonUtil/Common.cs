@@ -181,13 +181,13 @@ namespace CommonUtil
 
 		public static void SetThreadPool(int min, int max)
 		{
-			int workCnt, iocCnt;
+			int workCnt, iocCnt, workMax, iocMax;
 			ThreadPool.GetMinThreads(out workCnt, out iocCnt);
+			ThreadPool.GetMaxThreads(out workMax, out iocMax);
 			// Keeps the current I/O completion minimum and changes only the worker minimum.
 			ThreadPool.SetMinThreads(min, iocCnt);
-			// The second argument is the completion-port maximum, and it is set from the
-			// worker-thread minimum read above.
-			ThreadPool.SetMaxThreads(max, workCnt);
+			// Keeps the current completion-port maximum and changes only the worker maximum.
+			ThreadPool.SetMaxThreads(max, iocMax);
 		}
 	}
 
