@@ -997,12 +997,12 @@ namespace CommonUtil
 			}
 
 			//削除対象格納用
-			List<string> targetLines = new List<string>();
+			List<int> targetLines = new List<int>();
 			int secIndex;
 
 			if (this.GetSectionIndex(section, out secIndex))
 			{
-				targetLines.Add(IniCache[secIndex]);
+				targetLines.Add(secIndex);
 			}
 
 			foreach (string key in this.GetKeys(section))
@@ -1010,16 +1010,16 @@ namespace CommonUtil
 				int keyIndex;
 				if (this.GetKeyIndex(section, key, out keyIndex))
 				{
-					targetLines.Add(IniCache[keyIndex]);
+					targetLines.Add(keyIndex);
 				}
 			}
 
 			//削除
-			foreach (string line in targetLines)
+			foreach (int line in targetLines.OrderByDescending(x => x))
 			{
-				// Remove deletes the first line in the whole cache that equals the collected text,
-				// not necessarily the one at the index that was found.
-				IniCache.Remove(line);
+				// The lines found are removed by index, from the last to the first, so that the
+				// indexes not yet used stay valid and the same text in another section stays.
+				IniCache.RemoveAt(line);
 			}
 			this.WriteCache();
 			return true;
