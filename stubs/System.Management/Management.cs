@@ -1,7 +1,7 @@
 // Stand-in for WMI (System.Management), which Mono does not implement. Only what
 // CommonUtil.Machin calls: Win32_ComputerSystemProduct (name, identifyingnumber, uuid) and
 // Win32_BaseBoard (SerialNumber), read from the machine's DMI identity files in sysfs, and
-// empty where one cannot be read.
+// empty where one cannot be read; Win32_ComputerSystem (name), the machine's host name.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +34,10 @@ namespace System.Management
 			if (wmiClass.Equals("Win32_ComputerSystemProduct", StringComparison.OrdinalIgnoreCase))
 			{
 				items.Add(new ManagementObject { ["name"] = Dmi("product_name"), ["identifyingnumber"] = Dmi("product_serial"), ["uuid"] = Dmi("product_uuid") });
+			}
+			else if (wmiClass.Equals("Win32_ComputerSystem", StringComparison.OrdinalIgnoreCase))
+			{
+				items.Add(new ManagementObject { ["name"] = Environment.MachineName });
 			}
 			else if (wmiClass.Equals("Win32_BaseBoard", StringComparison.OrdinalIgnoreCase))
 			{

@@ -1139,7 +1139,7 @@ namespace CommonUtil
 		{
 			//WMIのクエリ文字列
 			string q =
-				"SELECT * FROM Win32_ComputerSystemProduct";
+				"SELECT * FROM Win32_ComputerSystem";
 
 			//クエリの準備
 			ManagementObjectSearcher search = new ManagementObjectSearcher();
