@@ -19,8 +19,8 @@ namespace CommonUtil
 	public static class ShareMemory
 	{
 		/// <summary>
-		/// Size in bytes of every mapping that Create makes, and the number of bytes that
-		/// ReadString reads back.
+		/// Size in bytes of a mapping that Create makes when no size is given, and the number of
+		/// bytes that ReadString reads back.
 		/// </summary>
 		private const int MemorySize = 1024;
 		private static MemoryMappedFiles.MemoryMappedFile _mem = null;
@@ -51,7 +51,7 @@ namespace CommonUtil
 		{
 			// A name that is already in use makes CreateNew throw. The exception reaches the
 			// caller because there is no catch here.
-			_mem = MemoryMappedFiles.MemoryMappedFile.CreateNew(GetName(name), MemorySize);
+			_mem = MemoryMappedFiles.MemoryMappedFile.CreateNew(GetName(name), size);
 			_mmf.Add(new KeyValuePair<MemoryMappedFiles.MemoryMappedFile, string>(_mem, name));
 			return true;
 		}
