@@ -123,7 +123,7 @@ namespace Brite.Tests
 		public void IniFileReadsWritesAndErases()
 		{
 			string file = TempFile();
-			File.WriteAllLines(file, new[] { "; comment", "[System]; note", "Location = \"http://a=b\"", "Interval = 300", "[Other]", "Location = other" });
+			File.WriteAllLines(file, new[] { "; comment", "[System]; note", "Location = \"http://a=b\"", "Interval = 300", "Key = \"v a\"", "[Other]", "Location = other" });
 			var ini = new IniFile(file);
 			Assert.Equal(new[] { "System", "Other" }, ini.GetSections());
 			Assert.Equal("http://a=b", ini.GetValue("System", "Location"));
@@ -143,6 +143,7 @@ namespace Brite.Tests
 			Assert.Equal(5m, new IniFile(file).GetValue("System", "Interval", 5m));
 			Assert.True(again.EraseSection("New"));
 			Assert.False(new IniFile(file).ExistsSection("New"));
+			Assert.Equal("v a", new IniFile(file).GetValue("System", "Key"));   // the same line in an earlier section stays
 		}
 
 		[Fact]
@@ -157,12 +158,32 @@ namespace Brite.Tests
 		}
 
 		[Fact]
-		public void DeviceIdIsNotEmptyAndBounded()
+		public void DeviceIdIsBoundedAndComputerNameIsTheMachines()
 		{
 			string id = Machin.getDeviceUserId(Environment.UserName);
 			Assert.InRange(id.Length, 1, 270);
 			Assert.Equal(id, Machin.getDeviceUserId(Environment.UserName));
 			Assert.NotEqual(id, Machin.getDeviceUserId("someone-else"));
+			Assert.Equal(Environment.MachineName, Machin.GetComputerName());
+		}
+
+		[Fact]
+		public void ReleasedSharedMemoryIsGone()
+		{
+			string name = "mem-" + Guid.NewGuid();
+			Assert.True(ShareMemory.Create(name));
+			Assert.True(ShareMemory.Exist(name));
+			ShareMemory.Release(name);
+			Assert.False(ShareMemory.Exist(name));
+		}
+
+		[Fact]
+		public void ThreadPoolKeepsItsIoMaximum()
+		{
+			Assert.True(System.Threading.ThreadPool.SetMaxThreads(200, 300));
+			ThreadUtil.SetThreadPool(50, 100);
+			System.Threading.ThreadPool.GetMaxThreads(out int workers, out int io);
+			Assert.Equal(new[] { 100, 300 }, new[] { workers, io });
 		}
 
 		[Fact]
