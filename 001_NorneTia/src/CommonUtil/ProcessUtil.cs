@@ -25,7 +25,10 @@ namespace CommonUtil
 			return Process.GetProcessesByName(name).Any(p => IsModule(p, module));
 		}
 
-		private static bool IsModule(Process process, string module)
+		/// <summary>
+		/// プロセスの実行ファイルが module か (読めない場合は unreadable を返す)
+		/// </summary>
+		public static bool IsModule(Process process, string module, bool unreadable = true)
 		{
 			try
 			{
@@ -33,8 +36,8 @@ namespace CommonUtil
 			}
 			catch (Exception)
 			{
-				// 他のユーザーのプロセスなど、実行ファイルを読めない場合は名前で判定する
-				return true;
+				// 他のユーザーのプロセスなど、実行ファイルを読めない場合 (既定では名前で判定する)
+				return unreadable;
 			}
 		}
 

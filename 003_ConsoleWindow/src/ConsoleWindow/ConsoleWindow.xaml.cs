@@ -1324,7 +1324,7 @@ namespace ConsoleWindow
                 foreach (var process in processes)
                 {
                     //プロセス名とAPIが認証したアプリケーションのフルパスが同じ場合WM_Closeメッセージを送る
-                    if (string.IsNullOrEmpty(appPath) || process.MainModule.FileName.CompareNoCase(appPath))
+                    if (string.IsNullOrEmpty(appPath) || ProcessUtil.IsModule(process, appPath, false))
                     {
                         if (process.MainWindowHandle == IntPtr.Zero)
                         {
@@ -1364,7 +1364,7 @@ namespace ConsoleWindow
                         {
                             foreach (var process in processes_)
                             {
-                                if (string.IsNullOrEmpty(appPath) || process.MainModule.FileName.CompareNoCase(appPath))
+                                if (string.IsNullOrEmpty(appPath) || ProcessUtil.IsModule(process, appPath, false))
                                 {
                                     process.Kill();
                                 }
