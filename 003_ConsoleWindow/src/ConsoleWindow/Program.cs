@@ -41,8 +41,10 @@ namespace ConsoleWindow
 				// here.
 				FileUtil.CreateFile(NorneTia.Const.ConsoleDialogShow);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				SystemLog.WriteError("[ConsoleWindow] " + ex.ToString());
+				return 1;
 			}
 			finally
 			{
