@@ -49,7 +49,8 @@ namespace Agent
 				
 				Procedure.Start();
 				Procedure.Loop();
-			} catch (Exception) {
+			} catch (Exception ex) {
+				SystemLog.WriteError("[Agent] " + ex.ToString());
 				return;
 			} finally {
 				MutexUtil.Release(mutex);
