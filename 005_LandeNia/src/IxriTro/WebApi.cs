@@ -186,6 +186,7 @@ namespace IxriTro
 				
 				var res0 = (HttpWebResponse)req0.GetResponse();
 				var authoToken = res0.Headers.Get("authorization").ToString();
+				res0.Close();
 				
 				// Terminal Authorize
 				var url1 = targetUrl + "/token";
@@ -278,6 +279,7 @@ namespace IxriTro
 				req.GetRequestStream ().Close ();
 				SystemLog.WriteInfo("[Bs WebApi] Logout() 5:");
 				var res = (HttpWebResponse)req.GetResponse();
+				res.Close();
 				SystemLog.WriteInfo("[Bs WebApi] Logout() 6:");
 				if (loginTokens.Contains(token)) {
 					loginTokens.Remove(token);
