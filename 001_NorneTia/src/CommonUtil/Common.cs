@@ -181,9 +181,9 @@ namespace CommonUtil
 
 		public static void SetThreadPool(int min, int max)
 		{
-			int workCnt, iocCnt, workMax, iocMax;
+			int workCnt, iocCnt, iocMax;
 			ThreadPool.GetMinThreads(out workCnt, out iocCnt);
-			ThreadPool.GetMaxThreads(out workMax, out iocMax);
+			ThreadPool.GetMaxThreads(out _, out iocMax);
 			// Keeps the current I/O completion minimum and changes only the worker minimum.
 			ThreadPool.SetMinThreads(min, iocCnt);
 			// Keeps the current completion-port maximum and changes only the worker maximum.
