@@ -690,7 +690,7 @@ namespace CommonUtil
 		/// </summary>
 		/// <param name="str"></param>
 		/// <returns></returns>
-		private bool IsCommnet(string str)
+		private bool IsComment(string str)
 		{
 			// A line that is only whitespace counts as a comment only once the caller has trimmed
 			// it, which every caller here does.
@@ -752,7 +752,7 @@ namespace CommonUtil
 			foreach (string value in IniCache)
 			{
 				string fix = value.Trim();
-				if (this.IsCommnet(fix) || !this.IsSection(fix))
+				if (this.IsComment(fix) || !this.IsSection(fix))
 				{
 					continue;
 				}
@@ -788,7 +788,7 @@ namespace CommonUtil
 			foreach (var lines in IniCache.Select((value, index) => new { value, index }))
 			{
 				string fix = lines.value.Trim();
-				if (this.IsCommnet(fix) || !this.IsSection(fix))
+				if (this.IsComment(fix) || !this.IsSection(fix))
 				{
 					continue;
 				}
@@ -831,7 +831,7 @@ namespace CommonUtil
 				{
 					continue;
 				}
-				if (this.IsCommnet(fix))
+				if (this.IsComment(fix))
 				{
 					continue;
 				}
@@ -876,7 +876,7 @@ namespace CommonUtil
 				{
 					continue;
 				}
-				if (this.IsCommnet(fix))
+				if (this.IsComment(fix))
 				{
 					continue;
 				}
