@@ -274,21 +274,21 @@ namespace ConsoleWindow
                     return;
                 }
 
-                string jmgurMenu = "ログアウトする";
+                string menuHeader = "ログアウトする";
 
                 //ライセンス貸出認証時
                 if (selItem.IsNetwork && selItem.LicenseType == LicenseType.Standalone)
                 {
-                    jmgurMenu = "ライセンスを返却する";
+                    menuHeader = "ライセンスを返却する";
                 }
 
                 //ライセンスファイル認証の場合
                 if (!selItem.IsNetwork)
                 {
-                    jmgurMenu = "ログアウトする";
+                    menuHeader = "ログアウトする";
                 }
 
-                ((MenuItem)lvSession.ContextMenu.Items[0]).Header = jmgurMenu;
+                ((MenuItem)lvSession.ContextMenu.Items[0]).Header = menuHeader;
             }
             catch (Exception ex)
             {
@@ -567,10 +567,10 @@ namespace ConsoleWindow
                 {
                     SystemLog.WriteInfo("ConsoleWindow UpdateView 1:" + string.Format("{0},{1},{2},{3},{4}", ss.AppId, ss.IsLicenseValid, sess.IsLicenseValid, ss.LicenseType, sess.LicenseType));
 
-                    // The name says "same", but the flag is true when the mark shown in column [3]
-                    // differs from the mark computed now. This catches a change in Ping alone,
-                    // which the field comparisons below would miss.
-                    bool sameFlg = !((object[])lvSession.Items[i])[3].Equals(ValidMark(ss));
+                    // The flag is true when the mark shown in column [3] differs from the mark
+                    // computed now. This catches a change in Ping alone, which the field
+                    // comparisons below would miss.
+                    bool markFlg = !((object[])lvSession.Items[i])[3].Equals(ValidMark(ss));
                     bool procFlg = false;
                     // The process lists are compared as sets. If the counts match, one name
                     // missing from the old list marks a change.
@@ -595,7 +595,7 @@ namespace ConsoleWindow
                         || ss.LicenseType != sess.LicenseType
                         || ss.TermDate != sess.TermDate
                         || procFlg
-                        || sameFlg
+                        || markFlg
                         )
                     {
                         // A session that has just become invalid and belongs to the watcher
@@ -723,11 +723,11 @@ namespace ConsoleWindow
                 appName = appName + " " + subscription;
             }
 
-            object[] arrSsAndTime = new object[] { ss, appName, ss.User, validMark, licenseType, ss.TermDate.ToString("yyyy/MM/dd"), exProcFlg, expireDate };
+            object[] row = new object[] { ss, appName, ss.User, validMark, licenseType, ss.TermDate.ToString("yyyy/MM/dd"), exProcFlg, expireDate };
 
             SystemLog.WriteInfo($"ConsoleWindow CreateViewItem 2: {validMark},{exProcFlg},{expireDate},{licenseType}");
 
-            return arrSsAndTime;
+            return row;
         }
 
 
@@ -1307,9 +1307,9 @@ namespace ConsoleWindow
             Task.Factory.StartNew(() =>
             {
                 //appIdから認証されているアプリケーションのフルパスを取得
-                List<string> scrnl = FileUtil.FindFile(MonitorSystem.AppFolder, "*.xml", false);
+                List<string> settingFiles = FileUtil.FindFile(MonitorSystem.AppFolder, "*.xml", false);
                 String appPath = "";
-                foreach (string fname in scrnl)
+                foreach (string fname in settingFiles)
                 {
                     MonitorSettings mSettings = MonitorSettings.Open(fname);
                     if (mSettings != null && mSettings.AppId == appId)
