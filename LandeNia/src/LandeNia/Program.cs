@@ -175,16 +175,16 @@ namespace LandeNia
                 using ServiceController sc = new ServiceController(serviceName);
                 try
                 {
-                    int value = Environment.TickCount;
+                    int startTick = Environment.TickCount;
 
                     TimeSpan timeSpan = TimeSpan.FromMilliseconds(5000);
 
                     sc.Stop();
                     sc.WaitForStatus(ServiceControllerStatus.Stopped, timeSpan);
 
-                    int value2 = Environment.TickCount;
+                    int stopTick = Environment.TickCount;
 
-                    timeSpan = TimeSpan.FromMilliseconds((double)(5000 - (value2 - value)));
+                    timeSpan = TimeSpan.FromMilliseconds(5000 - (stopTick - startTick));
 
                     sc.Start();
                     sc.WaitForStatus(ServiceControllerStatus.Running, timeSpan);
