@@ -28,7 +28,6 @@ namespace LandeNia
         {
             if (!File.Exists(executableFile)) return;
             string folder = NorneTia.Directory.Startup;
-            string fileName = Path.GetFileNameWithoutExtension(executableFile);
             string link = Path.Combine(folder, "BriteAgent2.lnk");
             var shell =
                 (IWshRuntimeLibrary.WshShell)Activator.CreateInstance(
@@ -50,7 +49,6 @@ namespace LandeNia
         private static void UninstallStartup(string executableFile)
         {
             string folder = NorneTia.Directory.Startup;
-            string fileName = Path.GetFileNameWithoutExtension(executableFile);
             string link = Path.Combine(folder, "BriteAgent2.lnk");
             CommonUtil.FileUtil.DeleteFile(link);
         }
