@@ -31,9 +31,7 @@ namespace ValvaZa
             {
                 // Under the common application data folder, so the path is the same for every user
                 // on the machine.
-                string exeFileName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "PribedexWatcher\\AppMonitoring");
-                return exeFileName;
-
+                return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "PribedexWatcher\\AppMonitoring");
             }
         }
 
