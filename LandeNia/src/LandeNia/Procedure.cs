@@ -128,7 +128,7 @@ namespace LandeNia
                 }
 
                 using (NamedPipeServerStream npss = new NamedPipeServerStream(
-                    "BriteRuntimeService2",
+                    Brite.BriteCommand.PipeName,
                     PipeDirection.InOut,
                         20,
                     PipeTransmissionMode.Message,
@@ -189,7 +189,7 @@ namespace LandeNia
         {
             for (int i = 0; i < 20; i++)
             {
-                using (NamedPipeClientStream npcs = new NamedPipeClientStream("BriteRuntimeService2"))
+                using (NamedPipeClientStream npcs = new NamedPipeClientStream(Brite.BriteCommand.PipeName))
                 {
                     npcs.Connect(5000);
                     StreamWriter writer = new StreamWriter(npcs);

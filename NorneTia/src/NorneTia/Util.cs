@@ -46,7 +46,7 @@ namespace NorneTia
 
 		public static bool RunService()
 		{
-			return CommonUtil.ProcessUtil.ExistService("BriteRuntime2");
+			return CommonUtil.ProcessUtil.ExistService(Const.ServiceName);
 		}
 
 		public static void InitEmbeddedLoginWindow()
