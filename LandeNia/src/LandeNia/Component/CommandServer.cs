@@ -423,7 +423,7 @@ namespace LandeNia.Component
 
 				SystemLog.WriteInfo("[CommandServer] GetVersion 2 : "+ver);
 
-				response = string.Format("{0} {1}", 0, ver);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, ver);
 			}
 			catch (Exception ex)
 			{
@@ -445,7 +445,7 @@ namespace LandeNia.Component
 			{
 				ProcessUtil.Start(ModuleName.EchoWindow, args.ToArray(), false);
 
-				response = string.Format("{0}", 0);
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -480,13 +480,13 @@ namespace LandeNia.Component
 				
 				if( prevSs == null ) {
 					SystemLog.WriteInfo("[CommandServer] RestoreSession 2 : prevSs == null");
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 
 				if (!uId.Equals(prevSs.DeviceInfo)) {
 					SystemLog.WriteInfo("[CommandServer] RestoreSession 3 : !deviceInfo.Equals(prevSs.DeviceInfo), " + uId +", " + prevSs.DeviceInfo);
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				SystemLog.WriteInfo("[CommandServer] RestoreSession 4 :");
@@ -504,7 +504,7 @@ namespace LandeNia.Component
 					if (prevSs.LicenseType == LicenseType.Network) {
 						if (new CommandFunction(GetLicenseType(prevSs.Token)).GetLoginStatus(prevSs.Token).Status != ApiStatus.Succeed)
 						{
-							response = string.Format("{0}", (int)(-1));
+							response = string.Format("{0}", (int)CommandStatus.Failed);
 							return;
 						}
 					}
@@ -515,12 +515,12 @@ namespace LandeNia.Component
 						prevSs.TheEndOfProcList.Add(bTheEnd);
 						SessionService.Update(prevSs);
 					}
-					response = string.Format("{0} {1} {2}", 0, prevSs.Token, prevSs.User);
+					response = string.Format("{0} {1} {2}", (int)CommandStatus.Succeed, prevSs.Token, prevSs.User);
 					return;
 				}else if (prevSs.LicenseType == LicenseType.Standalone)
 				{
 					SystemLog.WriteInfo("[CommandServer] RestoreSession 5-2 : failed. prevSs.IsLicenseValid==false, prevSs.LicenseType == LicenseType.Standalone");
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -556,9 +556,9 @@ namespace LandeNia.Component
 				bool docheck = exec.Ping(url);
 				if (docheck)
 				{
-					response = string.Format("{0}", 0);
+					response = string.Format("{0}", (int)CommandStatus.Succeed);
 				}else{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 				}
 			}
 			catch (Exception ex)
@@ -583,9 +583,9 @@ namespace LandeNia.Component
 				string url = args[0];
 				if (exec.PingSession(url))
 				{
-					response = string.Format("{0}", 0);
+					response = string.Format("{0}", (int)CommandStatus.Succeed);
 				}else{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 				}
 			}
 			catch (Exception ex)
@@ -644,20 +644,20 @@ namespace LandeNia.Component
 						SystemLog.WriteInfo(string.Format("[Command Server] Login() 3-1 : {0}",status.Status));
 						if (status.Status != ApiStatus.Succeed)
 						{
-							response = string.Format("{0}", (int)(-1));
+							response = string.Format("{0}", (int)CommandStatus.Failed);
 							return;
 						}
 					}
 					if (prevSs.ProcNameList.Contains(proc)) {
 						SystemLog.WriteInfo("[Command Server] Login() 4: Failed");
-						response = string.Format("{0}", (int)(-1));
+						response = string.Format("{0}", (int)CommandStatus.Failed);
 						return;
 					}
 					SystemLog.WriteInfo("[Command Server] Login() 5: Succeed. prevSs.IsLicenseValid==true");
 					prevSs.ProcNameList.Add(proc);
 					prevSs.TheEndOfProcList.Add(bool.Parse(theEnd));
 					SessionService.Update(prevSs);
-					response = string.Format("{0} {1} {2}", 0, prevSs.Token, prevSs.User);
+					response = string.Format("{0} {1} {2}", (int)CommandStatus.Succeed, prevSs.Token, prevSs.User);
 					return;
 				}
 				//-----
@@ -676,7 +676,7 @@ namespace LandeNia.Component
 
 					sd.WinUser = sWinUser;
 
-					response = string.Format("{0} {1}", 1, sd.GetSeedStr());
+					response = string.Format("{0} {1}", (int)CommandStatus.FileAuth, sd.GetSeedStr());
 					return;
 				}
 				//-----
@@ -690,14 +690,14 @@ namespace LandeNia.Component
 				if ( login.Status == ApiStatus.AccountNotFound )
 				{
 					SystemLog.WriteWarning("[Command Server] Login() 8: LoginAccountNotFound");
-					response = string.Format("{0}", (int)(-100));
+					response = string.Format("{0}", (int)CommandStatus.LoginAccountNotFound);
 					return;
 				}
 				//--- license not found
 				if ( login.Status == ApiStatus.LicenseNotFound )
 				{
 					SystemLog.WriteWarning("[Command Server] Login() 9: LoginLicenseNotFound");
-					response = string.Format("{0}", (int)(-101));
+					response = string.Format("{0}", (int)CommandStatus.LoginLicenseNotFound);
 					return;
 				}
 
@@ -705,13 +705,13 @@ namespace LandeNia.Component
 				if (login.Status != ApiStatus.Succeed)
 				{
 					SystemLog.WriteWarning("[Command Server] Login() 10: Failed");
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				//---
 				var token = login.Token;
 
-				response = string.Format("{0} {1} {2}", 0, token, user);
+				response = string.Format("{0} {1} {2}", (int)CommandStatus.Succeed, token, user);
 
 				SystemLog.WriteInfo("[Command Server] Login() 11: Succeed.");
 			}
@@ -760,7 +760,7 @@ namespace LandeNia.Component
 						}
 			
 						SystemLog.WriteInfo("[Command Server] Logout() 2-2:Succeed");
-						response = string.Format("{0}", 0);
+						response = string.Format("{0}", (int)CommandStatus.Succeed);
 						return;
 					}
 			        ///条件: ProcName==GallaLor 【または】 ProcName==PribedexConsole2
@@ -769,7 +769,7 @@ namespace LandeNia.Component
 					    //条件: ProcNameListにprocが存在しない時
 			            } else if( !ss.ProcNameList.Contains(proc) ){
 							SystemLog.WriteInfo("[Command Server] Logout() 2-4:");
-						response = string.Format("{0}", (int)(-1));
+						response = string.Format("{0}", (int)CommandStatus.Failed);
 						return;
 			            }
 			        //---
@@ -780,20 +780,20 @@ namespace LandeNia.Component
 					if (!docheck)
 					{
 						SystemLog.WriteInfo("[Command Server] Logout() 3:Failed");
-						response = string.Format("{0}", (int)(-1));
+						response = string.Format("{0}", (int)CommandStatus.Failed);
 					}else{
-						response = string.Format("{0}", 0);
+						response = string.Format("{0}", (int)CommandStatus.Succeed);
 						SystemLog.WriteInfo("[Command Server] Logout() 4:Succeed");
 					}
 				}else{
 					if (ss != null)
 					{
-						response = string.Format("{0} {1}", 1, ss.SessionStr());
+						response = string.Format("{0} {1}", (int)CommandStatus.FileAuth, ss.SessionStr());
 						SessionService.Delete(ss);
 					}
 					else
 					{
-						response = string.Format("{0}", (int)(-1));
+						response = string.Format("{0}", (int)CommandStatus.Failed);
 					}
 				}
 			}
@@ -825,10 +825,10 @@ namespace LandeNia.Component
 				var exec = new CommandFunction(GetLicenseType(token));
 				if (exec.GetLoginStatus(token).Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0}", 0);
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -852,10 +852,10 @@ namespace LandeNia.Component
 				var exec = new CommandFunction(GetLicenseType(token));
 				if (exec.GetLoginStatusFromSession(token).Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0}", 0);
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -873,7 +873,7 @@ namespace LandeNia.Component
 		/// <param name="response"></param>
 		public static void CanStandalone (List<string> args, out string response)
 		{
-			response = string.Format("{0}", (int)(-1));
+			response = string.Format("{0}", (int)CommandStatus.Failed);
 		}
 		#endregion 極太境界線 ※メソッド: CanStandalone
 
@@ -890,7 +890,7 @@ namespace LandeNia.Component
 				//--- Api認証でない場合、NGとする
 				if (ApiConfig.FileAuth != FileAuthType.Api)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				//---
@@ -901,10 +901,10 @@ namespace LandeNia.Component
 				var status = exec.SwitchLicenseMode(devKey, LicenseType.Standalone, expDate);
 				if (status.Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0}", 0);
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -927,7 +927,7 @@ namespace LandeNia.Component
 				//--- Api認証でない場合、NGとする
 				if ( ApiConfig.FileAuth != FileAuthType.Api )
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				//---
@@ -937,10 +937,10 @@ namespace LandeNia.Component
 				var status = exec.SwitchLicenseMode(devKey, LicenseType.Network, null);
 				if (status.Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0}", 0);
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -966,12 +966,12 @@ namespace LandeNia.Component
 				ResultLoginStatus status = exec.GetLoginStatus(token);
 				if (status.Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				//---
 				string lt = (status.LicenseMode==LicenseType.Network)? "NL" : "SA";
-				response = string.Format("{0} {1}", 0, lt);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, lt);
 			}
 			catch (Exception ex)
 			{
@@ -998,10 +998,10 @@ namespace LandeNia.Component
 				var session = SessionUtil.GetSession(token, user, winUser);
  				if (SessionService.Remove(session))
 				{
-					response = string.Format("{0}", 0);
+					response = string.Format("{0}", (int)CommandStatus.Succeed);
 					return;
 				}
- 				response = string.Format("{0}", (int)(-1));
+ 				response = string.Format("{0}", (int)CommandStatus.Failed);
 			}
 			catch (Exception ex)
 			{
@@ -1028,11 +1028,11 @@ namespace LandeNia.Component
 				Session session = SessionService.GetSession( token , user, "", winUser );
 				if ( session == null )
 				{
-					response = string.Format("{0}", (int)(- 1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				string enc = FileUtil.Encryption(session.CreateXmlString());
-				response = string.Format("{0} {1}", 0, enc);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, enc);
 				return;
 			}
 			catch (Exception ex)
@@ -1056,7 +1056,7 @@ namespace LandeNia.Component
 				SessionCollection sessionList = SessionService.GetSessionList(args[0]);
 				if ( sessionList == null )
 				{
-					response = string.Format("{0}", (int)(- 1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 				SessionList sl = new SessionList();
@@ -1066,7 +1066,7 @@ namespace LandeNia.Component
 				    sl.Items.Add(sessionList[i]);
 				}
 				string enc = FileUtil.Encryption(sl.ToString());
-				response = string.Format("{0} {1}", 0, enc);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, enc);
 			}
 			catch (Exception ex)
 			{
@@ -1090,7 +1090,7 @@ namespace LandeNia.Component
 				int isLicense;
 				if ( !int.TryParse(args[0], out isLicense) )
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -1105,7 +1105,7 @@ namespace LandeNia.Component
 					found = ( sessionList.Count > 0 ) ? true : false;
 				}
 				int ok = ( found==true ) ? 1 : 0;
-				response = string.Format("{0} {1}", 0, ok );
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, ok );
 			}
 			catch (Exception ex)
 			{
@@ -1132,13 +1132,13 @@ namespace LandeNia.Component
 				int force;
 				if (!int.TryParse(args[3], out force))
 				{
-					response = string.Format("{0} 上書きフラグが不正です。", -1);
+					response = string.Format("{0} 上書きフラグが不正です。", (int)CommandStatus.Failed);
 					return;
 				}
 
 				if (force == 0 && System.IO.File.Exists(fullPath))
 				{
-					response = string.Format("{0} 対象ファイルはすでに存在します。", -1);
+					response = string.Format("{0} 対象ファイルはすでに存在します。", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -1149,11 +1149,11 @@ namespace LandeNia.Component
 					{
 						outputFile.Write(fileData);
 					}
-					response = string.Format("{0}", 0);
+					response = string.Format("{0}", (int)CommandStatus.Succeed);
 				}
 				catch (Exception ex)
 				{
-					response = string.Format("{0} {1}", -1, ex.Message);
+					response = string.Format("{0} {1}", (int)CommandStatus.Failed, ex.Message);
 				}
 			}
 			catch (Exception ex)
@@ -1179,7 +1179,7 @@ namespace LandeNia.Component
 
 				if (!System.IO.Directory.Exists(path))
 				{
-					response = string.Format("{0} フォルダがありません。", -1);
+					response = string.Format("{0} フォルダがありません。", (int)CommandStatus.Failed);
 					return;
 				}
 				// ".." などを解決してから、許可されたフォルダーの中にあるか判定する
@@ -1190,7 +1190,7 @@ namespace LandeNia.Component
 					|| path.StartsWith(NorneTia.Directory.Session, true, null)
 					)
 				{
-					response = string.Format("{0} 許可されていません。", -1);
+					response = string.Format("{0} 許可されていません。", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -1206,11 +1206,11 @@ namespace LandeNia.Component
 					{
 						d.Delete(true);
 					}
-					response = string.Format("{0}", 0);
+					response = string.Format("{0}", (int)CommandStatus.Succeed);
 				}
 				catch (Exception ex)
 				{
-					response = string.Format("{0} {1}", -1, ex.Message);
+					response = string.Format("{0} {1}", (int)CommandStatus.Failed, ex.Message);
 				}
 			}
 			catch (Exception ex)
@@ -1234,7 +1234,7 @@ namespace LandeNia.Component
 				// Api認証でない場合、NGとする
 				if (ApiConfig.FileAuth != FileAuthType.Api)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -1248,7 +1248,7 @@ namespace LandeNia.Component
 				var session = SessionService.GetSession(devKey, appId, null, winUser);
 				if ((session != null) && (session.IsLicenseValid))
 				{
-					response = string.Format("{0}", (-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
 
@@ -1257,11 +1257,11 @@ namespace LandeNia.Component
 				ResultSwitchApplication result = exec.SwitchApplication(devKey, appId, inLetters, outLetters, winUser, winAdm);
 				if (result.Status != ApiStatus.Succeed)
 				{
-					response = string.Format("{0} {1}", (-1), result.Status.ToString());
+					response = string.Format("{0} {1}", (int)CommandStatus.Failed, result.Status.ToString());
 					return;
 				}
 
-				response = string.Format("{0} {1}", 0, result.ApplicationID);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, result.ApplicationID);
 			}
 			catch (Exception ex)
 			{
@@ -1307,10 +1307,10 @@ namespace LandeNia.Component
 				var exec = new CommandFunction(LicenseType.Network);
 				if (!exec.ImportSession(data, useEncryption, name, proc, devKey, user))
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0}", (int)(0));
+				response = string.Format("{0}", (int)CommandStatus.Succeed);
 			}
 			catch (Exception ex)
 			{
@@ -1339,10 +1339,10 @@ namespace LandeNia.Component
 				string data = exec.ExportSession(proc, appId, winUser);
 				if (data == string.Empty)
 				{
-					response = string.Format("{0}", (int)(-1));
+					response = string.Format("{0}", (int)CommandStatus.Failed);
 					return;
 				}
-				response = string.Format("{0} {1}", 0, data);
+				response = string.Format("{0} {1}", (int)CommandStatus.Succeed, data);
 			}
 			catch (Exception ex)
 			{
@@ -1393,7 +1393,7 @@ namespace LandeNia.Component
 				sd.WinUser = sWinUser;
 
 				SystemLog.WriteInfo("[Command Server] SeedFile() 2:");
-				response = string.Format("{0} {1}", 1, sd.GetSeedStr());
+				response = string.Format("{0} {1}", (int)CommandStatus.FileAuth, sd.GetSeedStr());
 			}
 			catch (Exception ex)
 			{
