@@ -489,7 +489,7 @@ namespace CommonUtil
 
 			// The output buffer is sized at 1.5 times the UTF-16 input. For 10 characters that is
 			// 20 bytes in and 30 bytes out. Only the first outLen bytes are used afterwards.
-			Byte[] outBuf = new byte[(int)((double)size * 1.5)];
+			Byte[] outBuf = new byte[(int)(size * 1.5)];
 
 			UInt32 outLen;
 
@@ -512,8 +512,7 @@ namespace CommonUtil
 
 			// The native output bytes are turned into a string as UTF-8. Decryption reverses this
 			// with UTF8.GetBytes, so both directions must keep the same pair of encodings.
-			string s = Encoding.UTF8.GetString(bytes.ToArray());
-			return s;
+			return Encoding.UTF8.GetString(bytes.ToArray());
 		}
 
 		/// <summary>
@@ -553,8 +552,7 @@ namespace CommonUtil
 
 
 			// The result is decoded as UTF-16, matching the Unicode.GetBytes call in Encryption.
-			string t = Encoding.Unicode.GetString(bytes.ToArray());
-			return t;
+			return Encoding.Unicode.GetString(bytes.ToArray());
 		}
 
 		//----暗号化解読------//
