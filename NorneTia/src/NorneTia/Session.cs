@@ -770,7 +770,7 @@ namespace NorneTia
 			UpdateDate = DateTime.Now;
 
 			//プロセス名、プロセス終了フラグ以外
-			var result = new System.Xml.Linq.XElement(Tag_Root
+			return new System.Xml.Linq.XElement(Tag_Root
 				, new System.Xml.Linq.XElement(Tag_LicenseType			, LicenseType				)
 				, new System.Xml.Linq.XElement(Tag_Token				, Token						)
 				, new System.Xml.Linq.XElement(Tag_DevKey				, DevKey					)
@@ -803,8 +803,6 @@ namespace NorneTia
 				, new System.Xml.Linq.XElement(Tag_ServerUrl			, ServerUrl					)
 				, new System.Xml.Linq.XElement(Tag_Ping					, Ping						)
 			);
-
-			return result;
 		}
 
 		/// <summary>
