@@ -769,9 +769,7 @@ namespace ConsoleWindow
                 return null;
             }
             var item = (object[])selItems[0];
-            var sess = (Session)item[0];
-
-            return sess;
+            return (Session)item[0];
         }
         // タスクトレイ右クリックメニューの作成
         private void InitTasktrayContextMenu()
