@@ -98,7 +98,7 @@ namespace ConsoleWindow
             // menu to _notifyIcon.
             InitTasktray();
             InitTasktrayContextMenu();
-            InitContextMenuMenu();
+            InitContextMenu();
 
             //遅延起動を少なくする為2回に分けて呼び出す。
             tm = new Forms.Timer();
@@ -237,7 +237,7 @@ namespace ConsoleWindow
         /// <summary>
         /// ListView右クリックメニューの作成
         /// </summary>
-        private void InitContextMenuMenu()
+        private void InitContextMenu()
         {
             ContextMenu menu = new ContextMenu();
 
@@ -471,7 +471,7 @@ namespace ConsoleWindow
                     }
                     if (words.Length == 3 && words[0] == "NoAuth")
                     {
-                        BalloonFailer(words[1], words[2]);
+                        BalloonFailure(words[1], words[2]);
                     }
                 }
             }
@@ -517,7 +517,7 @@ namespace ConsoleWindow
         }
 
         // 認証失敗のバルーンを表示する
-        private void BalloonFailer(string appName, string accountId)
+        private void BalloonFailure(string appName, string accountId)
         {
             _notifyIcon.BalloonTipTitle = "B-rite Runtime";
             _notifyIcon.BalloonTipText = appName + "の認証に失敗しました。\n利用者ID: " + accountId;
