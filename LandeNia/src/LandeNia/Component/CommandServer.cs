@@ -683,9 +683,9 @@ namespace LandeNia.Component
 				bool isStandalone = (int.Parse(lType) == (int)LicenseType.Standalone) ? true : false;
 
 				SystemLog.WriteInfo(string.Format("[Command Server] Login() 7: {0},{1},{2},{3},{4},{5},{6},{7}", devKey, appId, user, proc, theEnd, lType, isStandalone, url));
-				var procFile = new List<bool>(){bool.Parse(theEnd)};
+				var theEndOfProcList = new List<bool>(){bool.Parse(theEnd)};
 				var procName = new List<string>(){proc};
-				ResultLogin login = exec.Login(devKey, appId, uId, user, password, procFile, procName, isStandalone, sWinUser, url);
+				ResultLogin login = exec.Login(devKey, appId, uId, user, password, theEndOfProcList, procName, isStandalone, sWinUser, url);
 				//--- account not found
 				if ( login.Status == ApiStatus.AccountNotFound )
 				{
@@ -877,9 +877,9 @@ namespace LandeNia.Component
 		}
 		#endregion 極太境界線 ※メソッド: CanStandalone
 
-      	#region 極太境界線 ※メソッド: SwitchStandlone
+      	#region 極太境界線 ※メソッド: SwitchStandalone
 		/// <summary>
-		/// SwitchStandlone
+		/// SwitchStandalone
 		/// </summary>
 		/// <param name="args"></param>
 		/// <param name="response"></param>
@@ -912,7 +912,7 @@ namespace LandeNia.Component
 				throw ex;
 			}
 		}
-		#endregion 極太境界線 ※メソッド: SwitchStandlone
+		#endregion 極太境界線 ※メソッド: SwitchStandalone
 
       	#region 極太境界線 ※メソッド: SwitchNetwork
 		/// <summary>
@@ -1240,10 +1240,10 @@ namespace LandeNia.Component
 
 				string devKey = args[0];
 				string appId = args[1];
-				string inLetters = args[2];
-				string outLetters = args[3];
+				string user = args[2];
+				string password = args[3];
 				string winUser = args[4];
-				string winAdm = args[5];
+				string serverUrl = args[5];
 
 				var session = SessionService.GetSession(devKey, appId, null, winUser);
 				if ((session != null) && (session.IsLicenseValid))
@@ -1254,7 +1254,7 @@ namespace LandeNia.Component
 
 				var exec = new CommandFunction(LicenseType.Network);
 
-				ResultSwitchApplication result = exec.SwitchApplication(devKey, appId, inLetters, outLetters, winUser, winAdm);
+				ResultSwitchApplication result = exec.SwitchApplication(devKey, appId, user, password, winUser, serverUrl);
 				if (result.Status != ApiStatus.Succeed)
 				{
 					response = string.Format("{0} {1}", (int)CommandStatus.Failed, result.Status.ToString());
@@ -1368,7 +1368,7 @@ namespace LandeNia.Component
 				string user = args[2];
 				string password = args[3];
 				string sWinUser = args[5];
-				string theEnd = args[6];
+				string expire = args[6];
 				string lType = args[4];
 				string url = args[7];
 				if (!url.IsEmpty() && !url.EndsWith(RestPath))
@@ -1389,7 +1389,7 @@ namespace LandeNia.Component
 				sd.Uuid = uId;
 				sd.DeviceInfo = uId;
 				sd.StandaloneType = lType;
-				sd.ExpireDate = ParseUtil.ParseDateTimeStr(theEnd);
+				sd.ExpireDate = ParseUtil.ParseDateTimeStr(expire);
 				sd.WinUser = sWinUser;
 
 				SystemLog.WriteInfo("[Command Server] SeedFile() 2:");
