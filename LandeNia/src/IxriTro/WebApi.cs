@@ -185,7 +185,7 @@ namespace IxriTro
 				st0.Close();
 				
 				var res0 = (HttpWebResponse)req0.GetResponse();
-				var authoToken = res0.Headers.Get("authorization").ToString();
+				var authToken = res0.Headers.Get("authorization").ToString();
 				res0.Close();
 				
 				// Terminal Authorize
@@ -205,7 +205,7 @@ namespace IxriTro
 				req1.Timeout = ServerTimeout;
 				req1.Method = "POST";
 				req1.ContentType = "application/json";
-				req1.Headers.Add("Authorization", authoToken);
+				req1.Headers.Add("Authorization", authToken);
 				
 				var st1 = req1.GetRequestStream();
 				st1.Write(postContent1, 0, postContent1.Length);
