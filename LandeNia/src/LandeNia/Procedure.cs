@@ -191,7 +191,7 @@ namespace LandeNia
             {
                 using (NamedPipeClientStream npcs = new NamedPipeClientStream(Brite.BriteCommand.PipeName))
                 {
-                    npcs.Connect(5000);
+                    npcs.Connect(Brite.BriteCommand.ConnectTimeout);
                     StreamWriter writer = new StreamWriter(npcs);
                     writer.WriteLine("NorneTiaDown");
                     writer.Flush();
