@@ -37,8 +37,8 @@ namespace ConsoleWindow
 				var app = new System.Windows.Application();
 				app.Run(_wnd);
 
-				// Written again after the window closes; the shown code does not say what reads it
-				// here.
+				// Written again after the window closes; the timer of the next console to start
+				// (Tm2OnTick) reads it and shows its window.
 				FileUtil.CreateFile(NorneTia.Const.ConsoleDialogShow);
 			}
 			catch (Exception ex)
