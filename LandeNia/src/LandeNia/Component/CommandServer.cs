@@ -734,10 +734,10 @@ namespace LandeNia.Component
 		{
 			try
 			{
-				string devKey = args[0];
+				string token = args[0];
 				string proc = args[1];
 
-				Session ss = SessionService.GetSession(devKey);
+				Session ss = SessionService.GetSession(token);
 				if ( ApiConfig.FileAuth == FileAuthType.Api )
 				{
 					SystemLog.WriteInfo(string.Format("[Command Server] Logout() 1: {0} {1}", proc, ss.ProcNameList.Contains(proc)));
@@ -774,7 +774,7 @@ namespace LandeNia.Component
 			            }
 			        //---
 					CommandFunction exec = new CommandFunction(LicenseType.Network);
-					bool docheck = exec.Logout(devKey);
+					bool docheck = exec.Logout(token);
 
 					//---
 					if (!docheck)
@@ -894,11 +894,11 @@ namespace LandeNia.Component
 					return;
 				}
 				//---
-				var devKey = args[0];
+				var token = args[0];
 				DateTime expDate = ParseUtil.ParseDateTimeStr(args[1]);
 				//---
 				var exec = new CommandFunction(LicenseType.Network);
-				var status = exec.SwitchLicenseMode(devKey, LicenseType.Standalone, expDate);
+				var status = exec.SwitchLicenseMode(token, LicenseType.Standalone, expDate);
 				if (status.Status != ApiStatus.Succeed)
 				{
 					response = string.Format("{0}", (int)CommandStatus.Failed);
@@ -931,10 +931,10 @@ namespace LandeNia.Component
 					return;
 				}
 				//---
-				var devKey = args[0];
+				var token = args[0];
 				//---
 				var exec = new CommandFunction(LicenseType.Network);
-				var status = exec.SwitchLicenseMode(devKey, LicenseType.Network, null);
+				var status = exec.SwitchLicenseMode(token, LicenseType.Network, null);
 				if (status.Status != ApiStatus.Succeed)
 				{
 					response = string.Format("{0}", (int)CommandStatus.Failed);
@@ -991,11 +991,11 @@ namespace LandeNia.Component
 		{
 			try
 			{
-				string token = args[0];
-				string user = args[1];
+				string devKey = args[0];
+				string appId = args[1];
 				string winUser = args[2];
 				
-				var session = SessionUtil.GetSession(token, user, winUser);
+				var session = SessionUtil.GetSession(devKey, appId, winUser);
  				if (SessionService.Remove(session))
 				{
 					response = string.Format("{0}", (int)CommandStatus.Succeed);
@@ -1021,11 +1021,11 @@ namespace LandeNia.Component
 		{
 			try
 			{
-				string token = args[0];
-				string user = args[1];
+				string devKey = args[0];
+				string appId = args[1];
 				string winUser = args[2];
 				
-				Session session = SessionService.GetSession( token , user, "", winUser );
+				Session session = SessionService.GetSession( devKey , appId, "", winUser );
 				if ( session == null )
 				{
 					response = string.Format("{0}", (int)CommandStatus.Failed);
@@ -1330,13 +1330,13 @@ namespace LandeNia.Component
 		{
 			try
 			{
-				string proc = args[0];
+				string devKey = args[0];
 				string appId = args[1];
 
 				string winUser = args[2];
 
 				var exec = new CommandFunction(LicenseType.Network);
-				string data = exec.ExportSession(proc, appId, winUser);
+				string data = exec.ExportSession(devKey, appId, winUser);
 				if (data == string.Empty)
 				{
 					response = string.Format("{0}", (int)CommandStatus.Failed);
